@@ -30,8 +30,7 @@ namespace NationalInstruments.VisionCommon
 
 
         /// <summary>
-        /// Runs on every value change, including a change back to false, and adds a handler each
-        /// time, so toggling the property more than once registers the menu handler more than once.
+        /// Runs on every value change: true adds the menu handler, false removes it again.
         /// </summary>
         static void AttachContextMenuChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -41,7 +40,10 @@ namespace NationalInstruments.VisionCommon
 
             // Menu items are built fresh for each right-click, so each command captures the
             // control that was clicked.
-            ContextMenuSupport.AddCreateContextMenuHandler((PlatformVisual)(DependencyObject)displayControl, HandleCreateContextMenu);
+            if ((bool)e.NewValue)
+                ContextMenuSupport.AddCreateContextMenuHandler((PlatformVisual)(DependencyObject)displayControl, HandleCreateContextMenu);
+            else
+                ContextMenuSupport.RemoveCreateContextMenuHandler((PlatformVisual)(DependencyObject)displayControl, HandleCreateContextMenu);
         }
 
         static void HandleCreateContextMenu(object sender, RoutedEventArgs e)

@@ -111,6 +111,14 @@ namespace NationalInstruments.Core
             element.MouseRightButtonUp += OpenContextMenu;
         }
 
+        /// <summary>Takes back one call of AddCreateContextMenuHandler.</summary>
+        public static void RemoveCreateContextMenuHandler(PlatformVisual visual, RoutedEventHandler handler)
+        {
+            var element = (UIElement)visual;
+            element.RemoveHandler(CreateContextMenuEvent, handler);
+            element.MouseRightButtonUp -= OpenContextMenu;
+        }
+
         static void OpenContextMenu(object sender, MouseButtonEventArgs e)
         {
             var element = (UIElement)sender;
