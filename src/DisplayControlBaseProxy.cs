@@ -524,10 +524,10 @@ namespace NationalInstruments.VisionCommon
                     var x = (ProxiedObject as DisplayControl).ROIGridSizeX;
                     var y = (ProxiedObject as DisplayControl).ROIGridSizeY;
                
-                    ICluster roiColorCluster = new DynamicCluster(new[] { "X", "Y" },
+                    ICluster roiGridSizeCluster = new DynamicCluster(new[] { "X", "Y" },
                         new Object[] { x, y });
                 
-                    IntPtr buffer = _executionSupport.CopyToNativeBuffer(_roiGridTypeDescriptor, roiColorCluster);
+                    IntPtr buffer = _executionSupport.CopyToNativeBuffer(_roiGridTypeDescriptor, roiGridSizeCluster);
                     return buffer.ToInt64();
                 });
             }
@@ -602,13 +602,13 @@ namespace NationalInstruments.VisionCommon
                         conversionMethod = (DisplayMappingConversionMethodChoice)((int)displayControl.DisplayMappingConversionMethod - (int)DisplayMappingConversionMethodChoice.DisplayMapAbsoluteValueForSpecifiedBitDepth);
                     }
 
-                    ICluster DisplayMapping16BitCluster = new DynamicCluster(new[] { "Conversion Method", 
+                    ICluster displayMapping16BitCluster = new DynamicCluster(new[] { "Conversion Method", 
                                                                                      "Minimum Value",
                                                                                      "Maximum Value",
                                                                                      "Number of Shifts"},
                                                                                      new Object[] {conversionMethod, zero, max, shifts });
 
-                    IntPtr buffer = _executionSupport.CopyToNativeBuffer(_displayMapping16BitTypeDescriptor, DisplayMapping16BitCluster);
+                    IntPtr buffer = _executionSupport.CopyToNativeBuffer(_displayMapping16BitTypeDescriptor, displayMapping16BitCluster);
                     return buffer.ToInt64();
                 });
             }

@@ -68,12 +68,12 @@ namespace NationalInstruments.VisionCommon
 
             // Base binding still runs for any target, but ROI events are subscribed only when the
             // target is a display control.
-            DisplayControl neoTarget = target as DisplayControl;
-            if (neoTarget == null)
+            DisplayControl displayControl = target as DisplayControl;
+            if (displayControl == null)
                 return;
             // Each bind adds another subscription, so binding the same behavior twice fires the
             // event twice.
-            neoTarget.ROIValueChanged += HandleROIValueChanged;
+            displayControl.ROIValueChanged += HandleROIValueChanged;
         }
 
         void HandleROIValueChanged(object sender, ROIValueChangedEventArgs e)
