@@ -599,7 +599,7 @@ namespace NationalInstruments.VisionCommon
                     if (displayControl.DisplayMappingApplyWhenBitDepthZero && 
                         displayControl.DisplayMappingConversionMethod >= DisplayMappingConversionMethodChoice.DisplayMapAbsoluteValueForSpecifiedBitDepth)
                     {
-                        conversionMethod = (DisplayMappingConversionMethodChoice)((int)displayControl.DisplayMappingConversionMethod - (int)DisplayMappingConversionMethodChoice.DisplayMapAbsoluteValueForSpecifiedBitDepth);
+                        conversionMethod = (DisplayMappingConversionMethodChoice)(displayControl.DisplayMappingConversionMethod - DisplayMappingConversionMethodChoice.DisplayMapAbsoluteValueForSpecifiedBitDepth);
                     }
 
                     ICluster displayMapping16BitCluster = new DynamicCluster(new[] { "Conversion Method", 
@@ -644,12 +644,11 @@ namespace NationalInstruments.VisionCommon
                             case DisplayMappingConversionMethodChoice.DisplayMapGivenRange32768To255:
                             case DisplayMappingConversionMethodChoice.DisplayMapDownshiftBits:
                                 displayControl.DisplayMappingApplyWhenBitDepthZero = true;
-                                // The setter adds 12 to these five base methods and sets
+                                // The setter adds DisplayMapAbsoluteValueForSpecifiedBitDepth (12)
+                                // to these five base methods and sets
                                 // DisplayMappingApplyWhenBitDepthZero, while the getter undoes
-                                // this by subtracting DisplayMapAbsoluteValueForSpecifiedBitDepth.
-                                // A get after a set only returns the base method if that member's
-                                // value equals the base method plus 12.
-                                displayControl.DisplayMappingConversionMethod = (DisplayMappingConversionMethodChoice)(displayControl.DisplayMappingConversionMethod + 12);
+                                // this by subtracting the same member.
+                                displayControl.DisplayMappingConversionMethod = displayControl.DisplayMappingConversionMethod + (int)DisplayMappingConversionMethodChoice.DisplayMapAbsoluteValueForSpecifiedBitDepth;
                                 break;
                             case DisplayMappingConversionMethodChoice.DisplayMapGivenRangeToFull8Bit:
                                 zero = 0;
